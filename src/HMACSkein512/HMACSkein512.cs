@@ -1,0 +1,8 @@
+using System.Security.Cryptography;
+
+namespace System.Security.Cryptography
+{
+    public partial class HMACSkein512 : KeyedHashAlgorithm
+    {
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Security.Cryptography;
+using SkeinLib;
+
+namespace System.Security.Cryptography
+{
+    [CLSCompliant(false)]
+    public partial class Skein1024 : HashAlgorithm
+    {
+        private const int WORDWIDTH = 16;
+        private const int DEFAULTHASHBITLENGTH = 1024;
+        internal Byte[] _hashResult;
+
+        internal UInt64[] _localState;
+
+        #region Public API
+
+        public override Byte[] Hash { get { return _hashResult; } }
+        public override Int32 HashSize { get { return DEFAULTHASHBITLENGTH; } }
+
+        public new Byte[] ComputeHash(Byte[] data)
+        {
+            if (_localState == null)
+                throw new InvalidOperationException("HashAlgorithm not initialized.  Call Initialize first!");
+            if (data == null)
+                throw new ArgumentNullException("data");
+            SkeinCore.ProcessMessage(ref _localState, data, 0);
+            _hashResult = SkeinCore.ProcessStandardOutput(ref _localState, DEFAULTHASHBITLENGTH);
+            return _hashResult;
+        }
+        public new Byte[] ComputeHash(Byte[] data, Int32 indexStart, Int32 length)
+        {
+            if (_localState == null)
+                throw new InvalidOperationException("HashAlgorithm not initialized.  Call Initialize first!");
+            if (data == null)
+                throw new ArgumentNullException("data");
+            if (indexStart >= data.Length)
+                throw new ArgumentOutOfRangeException("indexStart");
+            if (length < 1)
+                throw new ArgumentOutOfRangeException("length");
+            if (indexStart + length > data.Length)
+                throw new ArgumentOutOfRangeException("length");
+            Byte[] newBuffer = new Byte[length];
+            Buffer.BlockCopy(data, indexStart, newBuffer, 0, length);
+            return ComputeHash(newBuffer);
+        }
+        public override void Initialize() { _localState = SkeinCore.Initialize(WORDWIDTH, DEFAULTHASHBITLENGTH); }
+
+        #endregion
+    }
+}

@@ -1,0 +1,8 @@
+using SkeinLib;
+
+namespace SkeinLib
+{
+    public partial class Skein512Ex
+    {
+    }
+}

@@ -1,0 +1,180 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace SkeinLib
+{
+    [CLSCompliant(false)]
+    public partial class Skein512Ex
+    {
+        private const int DEFAULTHASHBITLENGTH = 512;
+        private const int WORDWIDTH = 8;
+
+        internal ulong[] _state;
+        internal byte _treeMaxLevels;
+        internal byte _treeLeaf;
+        internal byte _treeNode;
+        internal int? _hashBitLength = null;
+
+        public Skein512Ex() { }
+        public Skein512Ex(int hashBitLength = DEFAULTHASHBITLENGTH, byte[] key = null)
+        {
+            this.Initialize(hashBitLength, key);
+        }
+
+        ~Skein512Ex()
+        {
+            this.Clear();
+        }
+
+        #region Public API
+
+        /// <summary>
+        /// sets up the hash state to use the default hash bit length of 512 and no key or other params
+        /// </summary>
+        public void Initialize()
+        {
+            _state = new ulong[]
+            { 
+                1916970058301988005UL, 14531898793768860024UL, 5401616037228193923UL, 7419091769576879047UL,
+                9199029637571325787UL, 1145553510527660951UL, 7938149815063679703UL, 15279826535517936675UL
+            };
+            this._hashBitLength = DEFAULTHASHBITLENGTH;
+            _treeLeaf = 0;
+            _treeNode = 0;
+            _treeMaxLevels = 0;
+        }
+
+        /// <summary>
+        /// Sets the intial state of the hash instance
+        /// </summary>
+        /// <param name="hashBitLength">Length of the final hash in bits.  
+        /// Tweak bit will be reserved internally.  Cannot be nonpositive.</param>
+        /// <param name="key">Key to use with keyed hash.</param>
+        public void Initialize(Int32 hashBitLength = 512, byte[] key = null,
+            string personalization = null, byte treeLeaf = 0, byte treeNode = 0, byte treeMaxLevels = 0)
+        {
+            if (hashBitLength < 1)
+                throw new ArgumentOutOfRangeException(
+                    "hashBitLenth",
+                    "Initialize:  hashBitLength cannot be Zero or negative.");
+            _state = SkeinCore.Initialize(WORDWIDTH, (ulong)hashBitLength, key, treeLeaf, treeNode, treeMaxLevels);
+            if (personalization != null && personalization != string.Empty)
+                SkeinCore.ProcessPersonalization(ref _state, ref personalization);
+            _hashBitLength = hashBitLength;
+            _treeLeaf = treeLeaf;
+            _treeNode = treeNode;
+            _treeMaxLevels = treeMaxLevels;
+        }
+
+        /// <summary>
+        /// computes the hash from the input using the currently set state.
+        /// </summary>
+        /// <param name="data">data to hash, null is treated as zero length</param>
+        /// <param name="lastByteBitCount">number of bits used in the final byte if the data doesnt
+        /// fill it.  Used to create a property streams from byte oriented data sources
+        /// such as ASCII text</param>
+        /// <returns>byte[] with the final hash</returns>
+        public byte[] ComputeHash(byte[] data, byte lastByteBitCount = 0)
+        {
+            if (_state == null || _hashBitLength.HasValue == false)
+                throw new System.InvalidOperationException(
+                    "ComputeHash:  state not initialized.  Call appropriate Initialize method first.");
+            if (data == null)
+                data = new Byte[0];
+            if (_treeLeaf == 0 && _treeNode == 0 && _treeMaxLevels == 0)
+                SkeinCore.ProcessMessage(ref _state, data, lastByteBitCount);
+            else SkeinCore.ProcessMessage(ref _state, data, lastByteBitCount, _treeLeaf, _treeNode, _treeMaxLevels);
+            var result = SkeinCore.ProcessStandardOutput(ref _state, (ulong)_hashBitLength);
+            _hashBitLength = null;
+            return result;
+        }
+
+        /// <summary>
+        /// computes the hash from the input using the currently set state.
+        /// </summary>
+        /// <param name="data">data to hash, cannot be null but can be zero length</param>
+        /// <returns>byte[] with the final hash</returns>
+        public byte[] ComputeHash(string data)
+        {
+            if (_state == null || _hashBitLength.HasValue == false)
+                throw new System.InvalidOperationException(
+                    "ComputeHash:  state not initialized.  Call appropriate Initialize method first.");
+            SkeinCore.ProcessMessage(ref _state, ref data);
+            var result = SkeinCore.ProcessStandardOutput(ref _state, (ulong)_hashBitLength);
+            _hashBitLength = null;
+            return result;
+        }
+
+        public void Clear()
+        {
+            if (_state != null) SkeinCore.ClearWords(_state);
+            _state = null;
+            _hashBitLength = null;
+            _treeLeaf = 0;
+            _treeNode = 0;
+            _treeMaxLevels = 0;
+
+        }
+
+        public static byte[] DeriveKey(byte[] masterKey, string identifier, int hashBitLength = DEFAULTHASHBITLENGTH, byte[] salt = null)
+        {
+            if (string.IsNullOrWhiteSpace(identifier))
+                throw new ArgumentException("DeriveKey:  identifier cannot be null or empty", "identifier");
+            UTF8Encoding ue = new UTF8Encoding();
+            return DeriveKey(masterKey, ue.GetBytes(identifier), hashBitLength, salt);
+        }
+
+        public static byte[] DeriveKey(byte[] masterKey, byte[] identifier, int hashBitLength = DEFAULTHASHBITLENGTH, byte[] salt = null)
+        {
+            if (identifier == null || identifier.Length < 1)
+                throw new ArgumentException("DeriveKey:  identifier cannot be null or empty", "identifier");
+            ulong[] state = SkeinCore.Initialize(WORDWIDTH, (uint)hashBitLength, key: masterKey, treeLeaf: 0,
+                treeNode: 0, treeMaxLevels: 0);
+            SkeinCore.ProcessKeyId(ref state, identifier);
+            SkeinCore.ProcessMessage(ref state, salt, 0);
+            var result = SkeinCore.ProcessStandardOutput(ref state, (uint)hashBitLength);
+            SkeinCore.ClearWords(state);
+            return result;
+        }
+
+        public static byte[] DeriveKeyFromPassword(string password, byte[] salt, short iterationCount = 80, int hashBitLength = DEFAULTHASHBITLENGTH)
+        {
+            if (string.IsNullOrWhiteSpace(password))
+                throw new ArgumentException("DeriveKeyFromPassword:  password cannot be null or empty", "password");
+            UTF8Encoding ue = new UTF8Encoding();
+            return DeriveKeyFromPassword(ue.GetBytes(password), salt, iterationCount, hashBitLength);
+        }
+
+        public static byte[] DeriveKeyFromPassword(byte[] password, byte[] salt, short iterationCount = 80, int hashBitLength = DEFAULTHASHBITLENGTH)
+        {
+            if (hashBitLength == 0)
+                throw new ArgumentOutOfRangeException("hashBitLength", "DeriveKeyFromPassword:  hashBitLength cannot be 0");
+            if (password == null || password.Length < 1)
+                throw new ArgumentException("DeriveKeyFromPassword:  password cannot be null or empty", "password");
+            if(iterationCount < 10 || iterationCount > 1000)
+                throw new ArgumentOutOfRangeException("iterationCount", "DeriveKeyFromPassword:  iterationCount must be between 10 and 20000 for safety and effeciency");
+            if (salt == null || salt.Length < 8)
+                throw new ArgumentException("DeriveKeyFromPassword:  salt cannot be null and must be at least 64 bits (8 bytes)");
+            if (salt.Length > 32)
+                throw new ArgumentOutOfRangeException("DeriveKeyFromPassword:  salt cannot be longer than 256 bits (32 bytes)");
+            ulong[] state = SkeinCore.Initialize(WORDWIDTH, (uint)hashBitLength, key: password, treeLeaf: 0,
+                treeNode: 0, treeMaxLevels: 0);
+            byte[] combined = new byte[(password.Length + salt.Length) * iterationCount];
+            int k, count;
+
+            for (k = 0; k < iterationCount; k++)
+            {
+                count = (password.Length + salt.Length) * k;
+                Buffer.BlockCopy(password, 0, combined, count, password.Length);
+                Buffer.BlockCopy(salt, 0, combined, count + password.Length, salt.Length);
+            }
+            SkeinCore.ProcessMessage(ref state, combined, 0);
+            var result = SkeinCore.ProcessStandardOutput(ref state, (uint)hashBitLength);
+            SkeinCore.ClearWords(state);
+            return result;
+        }
+
+        #endregion
+    }
+}

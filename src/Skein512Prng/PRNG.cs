@@ -1,0 +1,10 @@
+using System.Security.Cryptography;
+
+namespace SkeinLib
+{
+    public partial class Skein512Prng
+    {
+
+    }
+
+}
