@@ -4,5 +4,14 @@ namespace System.Security.Cryptography
 {
     public partial class HMACSkein1024 : KeyedHashAlgorithm
     {
+        protected override void HashCore(byte[] array, int ibStart, int cbSize)
+        {
+            throw new NotSupportedException();
+        }
+
+        protected override byte[] HashFinal()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -138,7 +138,7 @@ namespace SkeinLib
         {
             if (identifier == null || identifier.Length < 1)
                 throw new ArgumentException("DeriveKey:  identifier cannot be null or empty", "identifier");
-            ulong[] state = SkeinCore.Initialize(WORDWIDTH, (uint)hashBitLength, key: masterKey, treeLeaf: 0,
+            ulong[] state = SkeinCore.Initialize(WORDWIDTH, (uint)hashBitLength, keyData: masterKey, treeLeaf: 0,
                 treeNode: 0, treeMaxLevels: 0);
             SkeinCore.ProcessKeyId(ref state, identifier);
             SkeinCore.ProcessMessage(ref state, salt, lastByteBitCount: 0);
@@ -167,7 +167,7 @@ namespace SkeinLib
                 throw new ArgumentException("DeriveKeyFromPassword:  salt cannot be null and must be at least 64 bits (8 bytes)");
             if (salt.Length > 32)
                 throw new ArgumentOutOfRangeException("DeriveKeyFromPassword:  salt cannot be longer than 256 bits (32 bytes)");
-            ulong[] state = SkeinCore.Initialize(WORDWIDTH, (uint)hashBitLength, key: password, treeLeaf: 0,
+            ulong[] state = SkeinCore.Initialize(WORDWIDTH, (uint)hashBitLength, keyData: password, treeLeaf: 0,
                 treeNode: 0, treeMaxLevels: 0);
             byte[] combined = new byte[(password.Length + salt.Length) * iterationCount];
             int k, count;

@@ -65,6 +65,16 @@ namespace System.Security.Cryptography
         /// </summary>
         public override void Initialize() { _localState = SkeinCore.Initialize(WORDWIDTH, DEFAULTHASHBITLENGTH); }
 
+        protected override void HashCore(byte[] array, int ibStart, int cbSize)
+        {
+            throw new NotSupportedException();
+        }
+
+        protected override byte[] HashFinal()
+        {
+            throw new NotSupportedException();
+        }
+
         #endregion
     }
 }
