@@ -423,7 +423,9 @@ namespace SkeinLib
 				throw new ArgumentException("InitializePrng:  seedData must have data (length > 0) and cannot be null", "seedData");
 			}
 
-			ulong[] Prngstate = Initialize(stateWordWidth, ulong.MaxValue, seedData);
+			ulong[] Prngstate = new ulong[(int)stateWordWidth];
+			ProcessGeneric(ref Prngstate, SKEIN_TYPE_KEY, seedData);
+			ProcessConfig(ref Prngstate, ulong.MaxValue);
 
 			string personalization = "PRNG";
 			ProcessPersonalization(ref Prngstate, ref personalization);
