@@ -51,8 +51,8 @@ namespace SkeinLib
         {
             _state = new ulong[]
             {
-                1604003476393619229UL, 10267836910025100565UL, 
-                12158039090299472302UL, 788794444450784360UL
+                18202890402666165321UL, 3443677322885453875UL, 
+                12915131351309911055UL, 7662005193972177513UL
             };
             this._hashBitLength = DEFAULTHASHBITLENGTH;
             _treeLeaf = 0;
