@@ -43,6 +43,7 @@ namespace System.Security.Cryptography
             _objectState = -1;
             SkeinCore.ProcessMessage(ref _state, data, 0);
             _hashResult = SkeinCore.ProcessStandardOutput(ref _state, DEFAULTHASHBITLENGTH);
+            _state = SkeinCore.Initialize(WORDWIDTH, DEFAULTHASHBITLENGTH, _key);
             return _hashResult;
         }
         public Byte[] ComputeHash(Byte[] data, Int32 indexStart, Int32 length) 

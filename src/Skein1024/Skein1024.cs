@@ -26,6 +26,7 @@ namespace System.Security.Cryptography
                 throw new ArgumentNullException("data");
             SkeinCore.ProcessMessage(ref _localState, data, 0);
             _hashResult = SkeinCore.ProcessStandardOutput(ref _localState, DEFAULTHASHBITLENGTH);
+            Initialize();
             return _hashResult;
         }
         public new Byte[] ComputeHash(Byte[] data, Int32 indexStart, Int32 length)

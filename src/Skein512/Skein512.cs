@@ -34,6 +34,7 @@ namespace System.Security.Cryptography
                 throw new ArgumentNullException("data");
             SkeinCore.ProcessMessage(ref _localState, data, 0);
             _hashResult = SkeinCore.ProcessStandardOutput(ref _localState, DEFAULTHASHBITLENGTH);
+            Initialize();
             return _hashResult;
         }
 

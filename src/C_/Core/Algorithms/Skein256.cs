@@ -34,6 +34,7 @@ namespace System.Security.Cryptography
 			
 			SkeinLib.SkeinCore.ProcessMessage(ref this._localState, data);
 			_hashResult = SkeinLib.SkeinCore.ProcessStandardOutput(ref this._localState, DEFAULTHASHBITLENGTH);
+			this.Initialize();
 			return _hashResult;
 		}
 
