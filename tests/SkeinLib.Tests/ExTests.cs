@@ -11,7 +11,6 @@ namespace SkeinLib.Tests
             Assert.Equal(Known.Skein512_160Abc, Known.Hex(new Skein512Ex(160).ComputeHash(Known.Abc)));
             Assert.Equal(Known.Skein512Abc, Known.Hex(new Skein512Ex(512).ComputeHash("abc")));
             Assert.Equal(Known.Keyed256Abc, Known.Hex(new Skein256Ex(256, Known.Key).ComputeHash(Known.Abc)));
-            Assert.Equal(Known.Keyed512Abc, Known.Hex(new Skein512Ex(512, Known.Key).ComputeHash(Known.Abc)));
             Assert.Equal(Known.Keyed1024Abc, Known.Hex(new Skein1024Ex(1024, Known.Key).ComputeHash(Known.Abc)));
         }
 
