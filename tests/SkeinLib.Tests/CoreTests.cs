@@ -72,6 +72,7 @@ namespace SkeinLib.Tests
             Assert.Throws<ArgumentException>(() => SkeinCore.ProcessKeyId(ref state, new byte[0]));
             Assert.Throws<ArgumentException>(() => SkeinCore.ProcessNonce(ref state, null));
             Assert.Throws<ArgumentException>(() => SkeinCore.ProcessStandardOutput(ref state, 12));
+            Assert.Throws<ArgumentOutOfRangeException>(() => SkeinCore.ProcessMessage(ref state, new byte[200], 0, 1, 0, 1));
         }
     }
 }

@@ -228,7 +228,7 @@ namespace SkeinLib
 				throw new ArgumentOutOfRangeException("lastByteBitCount", "ProcessMessage:  the last byte count cannot exceed 7 bits. If the last byte is complete (no padding), pass zero.");
 			}
 
-			if (treeMaxLevels < 2 && treeLeaf > 0 && treeNode > 0)
+			if (treeMaxLevels < 2)
 			{
 				throw new ArgumentOutOfRangeException("treeMaxLevels", "ProcessMessage:  treeMaxLevels must be greater than 1 when doing tree hashing.");
 			}
