@@ -109,7 +109,9 @@ namespace SkeinLib
             if (_state == null || _hashBitLength.HasValue == false)
                 throw new System.InvalidOperationException(
                     "ComputeHash:  state not initialized.  Call appropriate Initialize method first.");
-            SkeinCore.ProcessMessage(ref _state, ref data);
+            if (_treeLeaf == 0 && _treeNode == 0 && _treeMaxLevels == 0)
+                SkeinCore.ProcessMessage(ref _state, ref data);
+            else SkeinCore.ProcessMessage(ref _state, new UTF8Encoding().GetBytes(data), 0, _treeLeaf, _treeNode, _treeMaxLevels);
             var result = SkeinCore.ProcessStandardOutput(ref _state, (ulong)_hashBitLength);
             _hashBitLength = null;
             return result;

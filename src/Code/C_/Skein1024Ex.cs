@@ -120,7 +120,10 @@ namespace SkeinLib
         {
             if (_state == null || _hashBitLength == null) throw new System.InvalidOperationException("ComputeHash:  state not initialized.  Call appropriate Initialize method first.");
 
-            SkeinCore.ProcessMessage(ref _state, ref data);
+            if (_treeLeaf == 0 && _treeNode == 0 && _treeMaxLevels == 0)
+                SkeinCore.ProcessMessage(ref _state, ref data);
+            else
+                SkeinCore.ProcessMessage(ref _state, new System.Text.UTF8Encoding().GetBytes(data), 0, _treeLeaf, _treeNode, _treeMaxLevels);
 
             byte[] retArray = SkeinCore.ProcessStandardOutput(ref _state, (ulong)_hashBitLength);
             _hashBitLength = null;
