@@ -101,6 +101,17 @@ namespace SkeinLib.Tests
         }
 
         [Fact]
+        public void TreeHashingOfAnEmptyMessageProcessesOneEmptyLeaf()
+        {
+            var skein = new Skein512Ex();
+            skein.Initialize(512, treeLeaf: 1, treeNode: 1, treeMaxLevels: 3);
+            ulong[] tweak = { 0, SkeinCore.SKEIN_TYPE_MSG + SkeinCore.SKEIN_FLAG_FIRST + SkeinCore.SKEIN_FLAG_FINAL + SkeinCore.SKEIN_TREELEVEL_MULTIPLIER };
+            ulong[] leaf = ThreeFish.ThreeFish512Words(new ulong[8], SkeinCore.Initialize(8, 512, null, 1, 1, 3), tweak, true);
+
+            Assert.Equal(SkeinCore.ProcessStandardOutput(ref leaf, 512), skein.ComputeHash(new byte[0]));
+        }
+
+        [Fact]
         public void TreeParametersMustBeCompleteWithAtLeastTwoLevels()
         {
             var skein = new Skein512Ex();

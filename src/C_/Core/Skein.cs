@@ -238,7 +238,7 @@ namespace SkeinLib
 			int dataBlockSize = Buffer.ByteLength(state);
 			// Determine the number of leaf data words respecting the tree leaf depth max
 			int leafDataBlockSize = (int)Math.Pow(2.0, treeLeaf) * dataBlockSize;
-			int totalLeafBlocks = (int)(System.Math.Ceiling((double)data.Length / (double)leafDataBlockSize));
+			int totalLeafBlocks = Math.Max(1, (int)(System.Math.Ceiling((double)data.Length / (double)leafDataBlockSize)));
 
 			int start = 0;
 			int end = 0;
