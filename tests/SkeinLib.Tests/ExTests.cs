@@ -83,21 +83,19 @@ namespace SkeinLib.Tests
             Assert.Equal(expected, Known.Hex(skein.ComputeHash(Known.Counting(1100, 0))));
         }
 
-        [Fact]
-        public void TreeHashingOfAStringHashesItsUtf8Bytes()
+        [Theory]
+        [InlineData(typeof(Skein256Ex))]
+        [InlineData(typeof(Skein512Ex))]
+        [InlineData(typeof(Skein1024Ex))]
+        public void TreeHashingOfAStringHashesItsUtf8Bytes(Type exType)
         {
             string text = new string('a', 1100);
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
-            var s256 = new Skein256Ex(); var b256 = new Skein256Ex();
-            var s512 = new Skein512Ex(); var b512 = new Skein512Ex();
-            var s1024 = new Skein1024Ex(); var b1024 = new Skein1024Ex();
-            s256.Initialize(256, treeLeaf: 1, treeNode: 1, treeMaxLevels: 3); b256.Initialize(256, treeLeaf: 1, treeNode: 1, treeMaxLevels: 3);
-            s512.Initialize(512, treeLeaf: 1, treeNode: 1, treeMaxLevels: 3); b512.Initialize(512, treeLeaf: 1, treeNode: 1, treeMaxLevels: 3);
-            s1024.Initialize(1024, treeLeaf: 1, treeNode: 1, treeMaxLevels: 3); b1024.Initialize(1024, treeLeaf: 1, treeNode: 1, treeMaxLevels: 3);
+            dynamic fromText = Activator.CreateInstance(exType);
+            dynamic fromBytes = Activator.CreateInstance(exType);
+            fromText.Initialize(512, null, null, 1, 1, 3);
+            fromBytes.Initialize(512, null, null, 1, 1, 3);
 
-            Assert.Equal(b256.ComputeHash(bytes), s256.ComputeHash(text));
-            Assert.Equal(b512.ComputeHash(bytes), s512.ComputeHash(text));
-            Assert.Equal(b1024.ComputeHash(bytes), s1024.ComputeHash(text));
+            Assert.Equal((byte[])fromBytes.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)), (byte[])fromText.ComputeHash(text));
         }
 
         [Fact]
