@@ -620,144 +620,144 @@ namespace SkeinLib
             // Mix the 8 words (each into a separate word)
             MIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
             MIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
-            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             MIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
 
             KEYI512(keyI, tweakI, 1, b);
 
             // Mix the 8 words (each into a separate word)
-            MIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
-            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
+            MIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
 
             KEYI512(keyI, tweakI, 2, b);
 
             // Mix the 8 words (each into a separate word)
             MIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
             MIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
-            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             MIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
 
             KEYI512(keyI, tweakI, 3, b);
 
             // Mix the 8 words (each into a separate word)
-            MIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
-            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
+            MIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
 
             KEYI512(keyI, tweakI, 4, b);
 
             // Mix the 8 words (each into a separate word)
             MIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
             MIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
-            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             MIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
 
             KEYI512(keyI, tweakI, 5, b);
 
             // Mix the 8 words (each into a separate word)
-            MIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
-            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
+            MIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
 
             KEYI512(keyI, tweakI, 6, b);
 
             // Mix the 8 words (each into a separate word)
             MIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
             MIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
-            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             MIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
 
             KEYI512(keyI, tweakI, 7, b);
 
             // Mix the 8 words (each into a separate word)
-            MIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
-            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
+            MIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
 
             KEYI512(keyI, tweakI, 8, b);
 
             // Mix the 8 words (each into a separate word)
             MIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
             MIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
-            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             MIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
 
             KEYI512(keyI, tweakI, 9, b);
 
             // Mix the 8 words (each into a separate word)
-            MIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
-            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
+            MIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
 
             KEYI512(keyI, tweakI, 10, b);
 
             // Mix the 8 words (each into a separate word)
             MIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
             MIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
-            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             MIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
 
             KEYI512(keyI, tweakI, 11, b);
 
             // Mix the 8 words (each into a separate word)
-            MIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
-            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
+            MIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
 
             KEYI512(keyI, tweakI, 12, b);
 
             // Mix the 8 words (each into a separate word)
             MIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
             MIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
-            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             MIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
 
             KEYI512(keyI, tweakI, 13, b);
 
             // Mix the 8 words (each into a separate word)
-            MIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
-            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
+            MIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
 
             KEYI512(keyI, tweakI, 14, b);
 
             // Mix the 8 words (each into a separate word)
             MIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
             MIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
-            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             MIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
 
             KEYI512(keyI, tweakI, 15, b);
 
             // Mix the 8 words (each into a separate word)
-            MIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
-            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
+            MIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
 
             KEYI512(keyI, tweakI, 16, b);
 
             // Mix the 8 words (each into a separate word)
             MIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
             MIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
-            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            MIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             MIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
 
             KEYI512(keyI, tweakI, 17, b);
 
             // Mix the 8 words (each into a separate word)
-            MIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
-            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
+            MIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            MIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            MIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            MIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
 
             KEYI512(keyI, tweakI, 18, b);
 
@@ -798,144 +798,144 @@ namespace SkeinLib
             INVKEYI512(keyI, tweakI, 18, b);
 
             // InvMix and permuate the 8 words
-            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
-            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            INVMIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
+            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            INVMIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
 
             INVKEYI512(keyI, tweakI, 17, b);
 
             // InvMix and permuate the 8 words
             INVMIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
-            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             INVMIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
             INVMIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
 
             INVKEYI512(keyI, tweakI, 16, b);
 
             // InvMix and permuate the 8 words
-            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
-            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            INVMIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
+            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            INVMIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
 
             INVKEYI512(keyI, tweakI, 15, b);
 
             // InvMix and permuate the 8 words
             INVMIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
-            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             INVMIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
             INVMIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
 
             INVKEYI512(keyI, tweakI, 14, b);
 
             // InvMix and permuate the 8 words
-            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
-            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            INVMIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
+            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            INVMIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
 
             INVKEYI512(keyI, tweakI, 13, b);
 
             // InvMix and permuate the 8 words
             INVMIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
-            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             INVMIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
             INVMIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
 
             INVKEYI512(keyI, tweakI, 12, b);
 
             // InvMix and permuate the 8 words
-            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
-            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            INVMIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
+            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            INVMIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
 
             INVKEYI512(keyI, tweakI, 11, b);
 
             // InvMix and permuate the 8 words
             INVMIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
-            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             INVMIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
             INVMIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
 
             INVKEYI512(keyI, tweakI, 10, b);
 
             // InvMix and permuate the 8 words
-            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
-            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            INVMIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
+            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            INVMIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
 
             INVKEYI512(keyI, tweakI, 9, b);
 
             // InvMix and permuate the 8 words
             INVMIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
-            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             INVMIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
             INVMIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
 
             INVKEYI512(keyI, tweakI, 8, b);
 
             // InvMix and permuate the 8 words
-            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
-            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            INVMIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
+            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            INVMIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
 
             INVKEYI512(keyI, tweakI, 7, b);
 
             // InvMix and permuate the 8 words
             INVMIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
-            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             INVMIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
             INVMIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
 
             INVKEYI512(keyI, tweakI, 6, b);
 
             // InvMix and permuate the 8 words
-            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
-            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            INVMIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
+            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            INVMIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
 
             INVKEYI512(keyI, tweakI, 5, b);
 
             // InvMix and permuate the 8 words
             INVMIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
-            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             INVMIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
             INVMIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
 
             INVKEYI512(keyI, tweakI, 4, b);
 
             // InvMix and permuate the 8 words
-            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
-            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            INVMIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
+            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            INVMIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
 
             INVKEYI512(keyI, tweakI, 3, b);
 
             // InvMix and permuate the 8 words
             INVMIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
-            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             INVMIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
             INVMIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
 
             INVKEYI512(keyI, tweakI, 2, b);
 
             // InvMix and permuate the 8 words
-            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R3D, ref b[4], ref b[3], RC512.R7D);
-            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R2D, ref b[2], ref b[7], RC512.R6D);
-            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R2A);
-            INVMIX512(ref b[0], ref b[1], RC512.R2D, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
+            INVMIX512(ref b[6], ref b[1], RC512.R7A, ref b[0], ref b[7], RC512.R7B, ref b[2], ref b[5], RC512.R7C, ref b[4], ref b[3], RC512.R7D);
+            INVMIX512(ref b[4], ref b[1], RC512.R6A, ref b[6], ref b[3], RC512.R6B, ref b[0], ref b[5], RC512.R6C, ref b[2], ref b[7], RC512.R6D);
+            INVMIX512(ref b[2], ref b[1], RC512.R5A, ref b[4], ref b[7], RC512.R5B, ref b[6], ref b[5], RC512.R5C, ref b[0], ref b[3], RC512.R5D);
+            INVMIX512(ref b[0], ref b[1], RC512.R4A, ref b[2], ref b[3], RC512.R4B, ref b[4], ref b[5], RC512.R4C, ref b[6], ref b[7], RC512.R4D);
 
             INVKEYI512(keyI, tweakI, 1, b);
 
             // InvMix and permuate the 8 words
             INVMIX512(ref b[6], ref b[1], RC512.R3A, ref b[0], ref b[7], RC512.R3B, ref b[2], ref b[5], RC512.R3C, ref b[4], ref b[3], RC512.R3D);
-            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R0B, ref b[2], ref b[7], RC512.R2D);
+            INVMIX512(ref b[4], ref b[1], RC512.R2A, ref b[6], ref b[3], RC512.R2B, ref b[0], ref b[5], RC512.R2C, ref b[2], ref b[7], RC512.R2D);
             INVMIX512(ref b[2], ref b[1], RC512.R1A, ref b[4], ref b[7], RC512.R1B, ref b[6], ref b[5], RC512.R1C, ref b[0], ref b[3], RC512.R1D);
             INVMIX512(ref b[0], ref b[1], RC512.R0A, ref b[2], ref b[3], RC512.R0B, ref b[4], ref b[5], RC512.R0C, ref b[6], ref b[7], RC512.R0D);
 
@@ -1093,162 +1093,162 @@ namespace SkeinLib
             KEYI1K(keyI, tweakI, 0, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 1, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 2, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 3, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 4, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 5, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 6, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 7, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 8, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 9, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 10, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 11, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 12, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 13, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 14, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 15, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 16, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 17, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 18, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            MIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
             MIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
-            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            MIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
+            MIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
 
             KEYI1K(keyI, tweakI, 19, b);
 
             // Mix the 16 words (each into a separate word)
-            MIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
-            MIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            MIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            MIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
+            MIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            MIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            MIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            MIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
 
             KEYI1K(keyI, tweakI, 20, b);
 
@@ -1291,162 +1291,162 @@ namespace SkeinLib
             INVKEYI1K(keyI, tweakI, 20, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 19, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 18, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 17, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 16, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 15, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 14, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 13, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 12, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 11, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 10, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 9, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 8, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 7, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 6, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 5, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 4, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 3, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 2, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R4B, 2, 11, RC1K.R3C, 6, 13, RC1K.R7C, 4, 9, RC1K.R1H, 14, 1, RC1K.R1G, 8, 5, RC1K.R4D, 10, 3, RC1K.R0H, 12, 7, RC1K.R3B);
-            INVMIX1K(b, 0, 7, RC1K.R4D, 2, 5, RC1K.R4G, 4, 3, RC1K.R0D, 6, 1, RC1K.R6D, 12, 15, RC1K.R1B, 14, 13, RC1K.R5G, 8, 11, RC1K.R4G, 10, 9, RC1K.R3H);
-            INVMIX1K(b, 0, 9, RC1K.R3G, 2, 13, RC1K.R2E, 6, 11, RC1K.R5C, 4, 15, RC1K.R2C, 10, 7, RC1K.R2B, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R2F);
-            INVMIX1K(b, 0, 1, RC1K.R2F, 2, 3, RC1K.R4B, 4, 5, RC1K.R0H, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R0D, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
+            INVMIX1K(b, 0, 15, RC1K.R7A, 2, 11, RC1K.R7B, 6, 13, RC1K.R7C, 4, 9, RC1K.R7D, 14, 1, RC1K.R7E, 8, 5, RC1K.R7F, 10, 3, RC1K.R7G, 12, 7, RC1K.R7H);
+            INVMIX1K(b, 0, 7, RC1K.R6A, 2, 5, RC1K.R6B, 4, 3, RC1K.R6C, 6, 1, RC1K.R6D, 12, 15, RC1K.R6E, 14, 13, RC1K.R6F, 8, 11, RC1K.R6G, 10, 9, RC1K.R6H);
+            INVMIX1K(b, 0, 9, RC1K.R5A, 2, 13, RC1K.R5B, 6, 11, RC1K.R5C, 4, 15, RC1K.R5D, 10, 7, RC1K.R5E, 12, 3, RC1K.R5F, 14, 5, RC1K.R5G, 8, 1, RC1K.R5H);
+            INVMIX1K(b, 0, 1, RC1K.R4A, 2, 3, RC1K.R4B, 4, 5, RC1K.R4C, 6, 7, RC1K.R4D, 8, 9, RC1K.R4E, 10, 11, RC1K.R4F, 12, 13, RC1K.R4G, 14, 15, RC1K.R4H);
 
             INVKEYI1K(keyI, tweakI, 1, b);
 
             // InvMix and permuate the 16 words
-            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R2F, 14, 1, RC1K.R0D, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
-            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R0B, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R0F);
+            INVMIX1K(b, 0, 15, RC1K.R3A, 2, 11, RC1K.R3B, 6, 13, RC1K.R3C, 4, 9, RC1K.R3D, 14, 1, RC1K.R3E, 8, 5, RC1K.R3F, 10, 3, RC1K.R3G, 12, 7, RC1K.R3H);
+            INVMIX1K(b, 0, 7, RC1K.R2A, 2, 5, RC1K.R2B, 4, 3, RC1K.R2C, 6, 1, RC1K.R2D, 12, 15, RC1K.R2E, 14, 13, RC1K.R2F, 8, 11, RC1K.R2G, 10, 9, RC1K.R2H);
             INVMIX1K(b, 0, 9, RC1K.R1A, 2, 13, RC1K.R1B, 6, 11, RC1K.R1C, 4, 15, RC1K.R1D, 10, 7, RC1K.R1E, 12, 3, RC1K.R1F, 14, 5, RC1K.R1G, 8, 1, RC1K.R1H);
-            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0C, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
+            INVMIX1K(b, 0, 1, RC1K.R0A, 2, 3, RC1K.R0B, 4, 5, RC1K.R0C, 6, 7, RC1K.R0D, 8, 9, RC1K.R0E, 10, 11, RC1K.R0F, 12, 13, RC1K.R0G, 14, 15, RC1K.R0H);
 
             INVKEYI1K(keyI, tweakI, 0, b);
 
@@ -1578,7 +1578,7 @@ namespace SkeinLib
             MIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
             MIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             MIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
-            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
 
             KEYI256(keyI, tweakI, 2, b);
 
@@ -1594,7 +1594,7 @@ namespace SkeinLib
             MIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
             MIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             MIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
-            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
 
             KEYI256(keyI, tweakI, 4, b);
 
@@ -1610,7 +1610,7 @@ namespace SkeinLib
             MIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
             MIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             MIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
-            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
 
             KEYI256(keyI, tweakI, 6, b);
 
@@ -1626,7 +1626,7 @@ namespace SkeinLib
             MIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
             MIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             MIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
-            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
 
             KEYI256(keyI, tweakI, 8, b);
 
@@ -1642,7 +1642,7 @@ namespace SkeinLib
             MIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
             MIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             MIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
-            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
 
             KEYI256(keyI, tweakI, 10, b);
 
@@ -1658,7 +1658,7 @@ namespace SkeinLib
             MIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
             MIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             MIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
-            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
 
             KEYI256(keyI, tweakI, 12, b);
 
@@ -1674,7 +1674,7 @@ namespace SkeinLib
             MIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
             MIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             MIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
-            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
 
             KEYI256(keyI, tweakI, 14, b);
 
@@ -1690,7 +1690,7 @@ namespace SkeinLib
             MIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
             MIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             MIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
-            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
 
             KEYI256(keyI, tweakI, 16, b);
 
@@ -1706,7 +1706,7 @@ namespace SkeinLib
             MIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
             MIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             MIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
-            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            MIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
 
             KEYI256(keyI, tweakI, 18, b);
 
@@ -1747,7 +1747,7 @@ namespace SkeinLib
             INVKEYI256(keyI, tweakI, 18, b);
 
             // Mix and permuate the 4 words
-            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
             INVMIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
             INVMIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             INVMIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
@@ -1763,7 +1763,7 @@ namespace SkeinLib
             INVKEYI256(keyI, tweakI, 16, b);
 
             // Mix and permuate the 4 words
-            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
             INVMIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
             INVMIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             INVMIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
@@ -1779,7 +1779,7 @@ namespace SkeinLib
             INVKEYI256(keyI, tweakI, 14, b);
 
             // Mix and permuate the 4 words
-            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
             INVMIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
             INVMIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             INVMIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
@@ -1795,7 +1795,7 @@ namespace SkeinLib
             INVKEYI256(keyI, tweakI, 12, b);
 
             // Mix and permuate the 4 words
-            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
             INVMIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
             INVMIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             INVMIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
@@ -1811,7 +1811,7 @@ namespace SkeinLib
             INVKEYI256(keyI, tweakI, 10, b);
 
             // Mix and permuate the 4 words
-            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
             INVMIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
             INVMIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             INVMIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
@@ -1827,7 +1827,7 @@ namespace SkeinLib
             INVKEYI256(keyI, tweakI, 8, b);
 
             // Mix and permuate the 4 words
-            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
             INVMIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
             INVMIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             INVMIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
@@ -1843,7 +1843,7 @@ namespace SkeinLib
             INVKEYI256(keyI, tweakI, 6, b);
 
             // Mix and permuate the 4 words
-            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
             INVMIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
             INVMIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             INVMIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
@@ -1859,7 +1859,7 @@ namespace SkeinLib
             INVKEYI256(keyI, tweakI, 4, b);
 
             // Mix and permuate the 4 words
-            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
             INVMIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
             INVMIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             INVMIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
@@ -1875,7 +1875,7 @@ namespace SkeinLib
             INVKEYI256(keyI, tweakI, 2, b);
 
             // Mix and permuate the 4 words
-            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7A);
+            INVMIX256(ref b[0], ref b[3], RC256.R7A, ref b[2], ref b[1], RC256.R7B);
             INVMIX256(ref b[0], ref b[1], RC256.R6A, ref b[2], ref b[3], RC256.R6B);
             INVMIX256(ref b[0], ref b[3], RC256.R5A, ref b[2], ref b[1], RC256.R5B);
             INVMIX256(ref b[0], ref b[1], RC256.R4A, ref b[2], ref b[3], RC256.R4B);
