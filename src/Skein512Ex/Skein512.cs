@@ -1,8 +1,0 @@
-using SkeinLib;
-
-namespace SkeinLib
-{
-    public partial class Skein512Ex
-    {
-    }
-}
