@@ -51,7 +51,7 @@ namespace SkeinLib
         /// <param name="hashBitLength">Length of the final hash in bits.  
         /// Tweak bit will be reserved internally.  Cannot be nonpositive.</param>
         /// <param name="key">Key to use with keyed hash.</param>
-        public void Initialize(Int32 hashBitLength = 512, byte[] key = null,
+        public void Initialize(Int32 hashBitLength = DEFAULTHASHBITLENGTH, byte[] key = null,
             string personalization = null, byte treeLeaf = 0, byte treeNode = 0, byte treeMaxLevels = 0)
         {
             if (hashBitLength < 1)
