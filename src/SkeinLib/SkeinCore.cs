@@ -59,7 +59,7 @@ namespace SkeinLib
 		{
 			ulong[] workingData = new ulong[state.Length];
 
-			ulong[] tweak = new ulong[2] { (ulong)0, (SKEIN_TYPE_MSG + SKEIN_FLAG_FIRST + SKEIN_TREELEVEL_MULTIPLIER) };
+			ulong[] tweak = new ulong[2] { 0, SKEIN_TYPE_MSG + SKEIN_FLAG_FIRST + SKEIN_TREELEVEL_MULTIPLIER };
 
 			int dataBlockSize = Buffer.ByteLength(state);
 			int dataLength = endPos - startPos;
@@ -99,7 +99,7 @@ namespace SkeinLib
 						// Prepare the final pad byte
 						byte lastByte = data[dataLength + startPos - 1];
 						lastByte &= (byte)(byte.MaxValue << (8 - lastByteBitCount));
-						lastByte += (byte)Math.Pow(2, 7 - (int)lastByteBitCount);
+						lastByte += (byte)Math.Pow(2, 7 - lastByteBitCount);
 
 						// Set it into the remaining space and we are ready to process
 						int startZeroPos = (dataLength - 1 + Buffer.ByteLength(workingData)) % Buffer.ByteLength(workingData);
@@ -168,7 +168,7 @@ namespace SkeinLib
 		private static void ProcessTreeNode(ref ulong[] state, ref ulong[] data, uint level, ulong lengthOffset)
 		{
 			ulong[] workingData = new ulong[state.Length];
-			ulong[] tweak = new ulong[2] { lengthOffset, (ulong)SKEIN_TYPE_MSG + SKEIN_FLAG_FIRST + ((ulong)SKEIN_TREELEVEL_MULTIPLIER * level) };
+			ulong[] tweak = new ulong[2] { lengthOffset, SKEIN_TYPE_MSG + SKEIN_FLAG_FIRST + (SKEIN_TREELEVEL_MULTIPLIER * level) };
 
 			int dataBlockSize = Buffer.ByteLength(state);
 			int outputLength = Buffer.ByteLength(data);
@@ -266,7 +266,7 @@ namespace SkeinLib
 				// perform UBI on data block segment...
 				ulong[] treeNodestate = (ulong[])state.Clone();
 				
-				ProcessTreeLeaf(ref treeNodestate, ref data, start, end, (leafSerial == (totalLeafBlocks - 1)) ? (byte)lastByteBitCount : (byte)0);
+				ProcessTreeLeaf(ref treeNodestate, ref data, start, end, (leafSerial == (totalLeafBlocks - 1)) ? lastByteBitCount : (byte)0);
 
 				// concatenate to the promised data block...
 				Buffer.BlockCopy(treeNodestate, 0, leafOutput, dataBlockSize * leafSerial, dataBlockSize);
@@ -373,7 +373,7 @@ namespace SkeinLib
 				throw new ArgumentException("InitializeRng:  stateWordWidth must be length 4 (256bit), 8 (512bit), or 16 (1024bit)", "stateWordWidth");
 			}
 
-			ulong[] Rngstate = new ulong[(int)stateWordWidth];
+			ulong[] Rngstate = new ulong[stateWordWidth];
 
 			// Generate the random seed and create the initial key
 
@@ -423,7 +423,7 @@ namespace SkeinLib
 				throw new ArgumentException("InitializePrng:  seedData must have data (length > 0) and cannot be null", "seedData");
 			}
 
-			ulong[] Prngstate = new ulong[(int)stateWordWidth];
+			ulong[] Prngstate = new ulong[stateWordWidth];
 			ProcessGeneric(ref Prngstate, SKEIN_TYPE_KEY, seedData);
 			ProcessConfig(ref Prngstate, ulong.MaxValue);
 
@@ -455,7 +455,7 @@ namespace SkeinLib
 			}
 
 			// Constants used by all runs...
-			ulong[] tweak = new ulong[2] { (ulong)8, (ulong)(SKEIN_TYPE_OUTPUT + SKEIN_FLAG_FIRST + SKEIN_FLAG_FINAL) };
+			ulong[] tweak = new ulong[2] { 8, SKEIN_TYPE_OUTPUT + SKEIN_FLAG_FIRST + SKEIN_FLAG_FINAL };
 			int dataBlockSize = Buffer.ByteLength(state);
 
 			// Pre-process the key state and nonce
@@ -507,7 +507,7 @@ namespace SkeinLib
 				}
 				else
 				{
-					System.Buffer.BlockCopy(keyState, 0, output, totalByteCount, (int)output.Length - totalByteCount);
+					System.Buffer.BlockCopy(keyState, 0, output, totalByteCount, output.Length - totalByteCount);
 				}
 			}
 
@@ -540,7 +540,7 @@ namespace SkeinLib
 			// Do a generalized process result value pass
 
 			// I don't know, should these numbers actually be 0 for this? 
-			ulong[] tweak = new ulong[2] { (ulong)8, (ulong)(SKEIN_TYPE_OUTPUT + SKEIN_FLAG_FIRST + SKEIN_FLAG_FINAL) };
+			ulong[] tweak = new ulong[2] { 8, SKEIN_TYPE_OUTPUT + SKEIN_FLAG_FIRST + SKEIN_FLAG_FINAL };
 			ulong[] keyState = new ulong[state.Length];
 
 			switch (state.Length)
@@ -614,7 +614,7 @@ namespace SkeinLib
 			// performs it in the total flag combination form:  FIRST + FINAL generally.
 
 			ulong[] workingData = new ulong[state.Length];
-			ulong[] tweak = new ulong[2] { (ulong)0, (ulong)(SKEIN_FLAG_FIRST + typeFlag) };
+			ulong[] tweak = new ulong[2] { 0, SKEIN_FLAG_FIRST + typeFlag };
 
 			int dataBlockSize = Buffer.ByteLength(state);
 
@@ -682,7 +682,7 @@ namespace SkeinLib
 						// Prepare the final pad byte
 						byte lastByte = data[data.Length - 1];
 						lastByte &= (byte)(byte.MaxValue << (8 - lastByteBitCount));
-						lastByte += (byte)Math.Pow(2, 7 - (int)lastByteBitCount);
+						lastByte += (byte)Math.Pow(2, 7 - lastByteBitCount);
 
 						// Set it into the remaining space and we are ready to process
 						int startZeroPos = (data.Length - 1 + Buffer.ByteLength(workingData)) % Buffer.ByteLength(workingData);
@@ -741,7 +741,7 @@ namespace SkeinLib
 			}
 	
 			// Initialize the states constant array state
-			ulong[] state = new ulong[(int)stateWordWidth];
+			ulong[] state = new ulong[stateWordWidth];
 
 			// If no key is going to be used, we just run the config
 			// code...
@@ -784,7 +784,7 @@ namespace SkeinLib
 			}
 
 			ulong[] configValue = new ulong[state.Length];
-			ulong[] tweak = new ulong[2] { (ulong)32, (SKEIN_FLAG_FIRST + SKEIN_FLAG_FINAL + SKEIN_TYPE_CONFIG) };
+			ulong[] tweak = new ulong[2] { 32, SKEIN_FLAG_FIRST + SKEIN_FLAG_FINAL + SKEIN_TYPE_CONFIG };
 
 			configValue[0] = SKEIN_VS;                                 // Version
 			configValue[1] = hashBitLength;                            // Output hash bit count
@@ -937,7 +937,7 @@ namespace SkeinLib
 			}
 			
 			// Constants used by all runs...
-			ulong[] tweak = new ulong[2] { (ulong)8, (ulong)(SKEIN_TYPE_OUTPUT + SKEIN_FLAG_FIRST + SKEIN_FLAG_FINAL) };
+			ulong[] tweak = new ulong[2] { 8, SKEIN_TYPE_OUTPUT + SKEIN_FLAG_FIRST + SKEIN_FLAG_FINAL };
 			ulong[] keyState = new ulong[state.Length];
 			short dataBlockSize = (short)Buffer.ByteLength(state);
 
@@ -973,7 +973,7 @@ namespace SkeinLib
 
 				if (globalLength <= output.Length)
 				{
-					System.Buffer.BlockCopy(keyState, 0, output, localLengthCopySize, (int)dataBlockSize);
+					System.Buffer.BlockCopy(keyState, 0, output, localLengthCopySize, dataBlockSize);
 				}
 				else
 				{
