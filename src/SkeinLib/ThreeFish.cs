@@ -161,7 +161,7 @@ namespace SkeinLib
             }
             
             // Set our data words
-            UInt64[] words = new UInt64[pad * (sizeof(UInt64) * 1)];
+            UInt64[] words = new UInt64[pad * 8];
             Buffer.BlockCopy(data, 0, words, 0, data.Length);
             words[words.GetUpperBound(0)] = (UInt64)data.Length;
 
@@ -216,7 +216,7 @@ namespace SkeinLib
             Int64 pad = data.Length / (sizeof(UInt64) * 8);
 
             // Set our data words
-            UInt64[] words = new UInt64[pad * (sizeof(UInt64) * 1)];
+            UInt64[] words = new UInt64[pad * 8];
             Buffer.BlockCopy(data, 0, words, 0, data.Length);
 
             // Set our key words
