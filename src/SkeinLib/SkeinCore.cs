@@ -264,15 +264,15 @@ namespace SkeinLib
 				}
 
 				// perform UBI on data block segment...
-				ulong[] treeNodestate = (ulong[])state.Clone();
+				ulong[] leafState = (ulong[])state.Clone();
 				
-				ProcessTreeLeaf(ref treeNodestate, ref data, start, end, (leafSerial == (totalLeafBlocks - 1)) ? lastByteBitCount : (byte)0);
+				ProcessTreeLeaf(ref leafState, ref data, start, end, (leafSerial == (totalLeafBlocks - 1)) ? lastByteBitCount : (byte)0);
 
 				// concatenate to the promised data block...
-				Buffer.BlockCopy(treeNodestate, 0, leafOutput, dataBlockSize * leafSerial, dataBlockSize);
+				Buffer.BlockCopy(leafState, 0, leafOutput, dataBlockSize * leafSerial, dataBlockSize);
 				
 				// Zap state...
-				ClearWords(treeNodestate);
+				ClearWords(leafState);
 			}
 
 			int treeLevel = 2;
@@ -373,37 +373,37 @@ namespace SkeinLib
 				throw new ArgumentException("InitializeRng:  stateWordWidth must be length 4 (256bit), 8 (512bit), or 16 (1024bit)", "stateWordWidth");
 			}
 
-			ulong[] Rngstate = new ulong[stateWordWidth];
+			ulong[] rngState = new ulong[stateWordWidth];
 
 			// Generate the random seed and create the initial key
 
-			byte[] seedBytes = new byte[System.Buffer.ByteLength(Rngstate)];
+			byte[] seedBytes = new byte[System.Buffer.ByteLength(rngState)];
 			RandomNumberGenerator random = RandomNumberGenerator.Create();
 			random.GetBytes(seedBytes);
-			ProcessGeneric(ref Rngstate, SKEIN_TYPE_KEY, seedBytes);
+			ProcessGeneric(ref rngState, SKEIN_TYPE_KEY, seedBytes);
 
 			// Config it up
 			// I don't know precisely what should be configed for an RNG
 			// but this method wouldn't have a config call either as everything
 			// would have to be hard specified.
-			ProcessConfig(ref Rngstate, ulong.MaxValue);
+			ProcessConfig(ref rngState, ulong.MaxValue);
 
 			string personalization = "RNG:" + System.DateTime.Now.ToUniversalTime().ToString("o");
-			ProcessPersonalization(ref Rngstate, ref personalization);
+			ProcessPersonalization(ref rngState, ref personalization);
 
 			// Generate a new nonce for the PUB_PROCESSING T2 value
 			// (This should not perform the RNG update generally)
 			random.GetBytes(seedBytes);
-			ProcessNonce(ref Rngstate, seedBytes);
+			ProcessNonce(ref rngState, seedBytes);
 
 			// Now, I think we can run this on its own...
-			seedBytes = ProcessRngOutput(ref Rngstate, seedBytes.Length);
+			seedBytes = ProcessRngOutput(ref rngState, seedBytes.Length);
 
 			// And use it as the seed... as long as it doesn't
 			// clear state without clearing what was used....
-			UpdateRng(ref Rngstate, seedBytes);
+			UpdateRng(ref rngState, seedBytes);
 
-			return Rngstate;
+			return rngState;
 		}
 
 		public static ulong[] InitializePrng(byte stateWordWidth, byte[] seedData, byte[] nonce = null)
@@ -423,19 +423,19 @@ namespace SkeinLib
 				throw new ArgumentException("InitializePrng:  seedData must have data (length > 0) and cannot be null", "seedData");
 			}
 
-			ulong[] Prngstate = new ulong[stateWordWidth];
-			ProcessGeneric(ref Prngstate, SKEIN_TYPE_KEY, seedData);
-			ProcessConfig(ref Prngstate, ulong.MaxValue);
+			ulong[] prngState = new ulong[stateWordWidth];
+			ProcessGeneric(ref prngState, SKEIN_TYPE_KEY, seedData);
+			ProcessConfig(ref prngState, ulong.MaxValue);
 
 			string personalization = "PRNG";
-			ProcessPersonalization(ref Prngstate, ref personalization);
+			ProcessPersonalization(ref prngState, ref personalization);
 
 			if (nonce != null)
 			{
-				ProcessNonce(ref Prngstate, nonce);
+				ProcessNonce(ref prngState, nonce);
 			}
 
-			return Prngstate;
+			return prngState;
 		}
 
 		public static byte[] ProcessRngOutput(ref ulong[] state, int byteCount)
