@@ -607,7 +607,7 @@ namespace SkeinLib
 
             // Local vars
             UInt64[] b = new UInt64[] { input[0], input[1], input[2], input[3], input[4], input[5], input[6], input[7] };
-            UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], key[4], key[5], key[6], key[7], UNIQUE_K(key) };
+            UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], key[4], key[5], key[6], key[7], KEY_PARITY(key) };
             UInt64[] tweakI = new UInt64[] { tweak[0], tweak[1], (tweak[0] ^ tweak[1]) };
             UInt64[] cipher = null;
 
@@ -792,7 +792,7 @@ namespace SkeinLib
 
             // Local vars
             UInt64[] b = new UInt64[] { input[0], input[1], input[2], input[3], input[4], input[5], input[6], input[7] };
-            UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], key[4], key[5], key[6], key[7], UNIQUE_K(key) };
+            UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], key[4], key[5], key[6], key[7], KEY_PARITY(key) };
             UInt64[] tweakI = new UInt64[] { tweak[0], tweak[1], (tweak[0] ^ tweak[1]) };
 
             INVKEYI512(keyI, tweakI, 18, b);
@@ -1081,7 +1081,7 @@ namespace SkeinLib
             UInt64[] b = new UInt64[] { input[0], input[1], input[2], input[3], input[4], input[5], input[6], input[7],
                                         input[8], input[9], input[10], input[11], input[12], input[13], input[14], input[15]};
             UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], key[4], key[5], key[6], key[7], 
-                                           key[8], key[9], key[10], key[11], key[12], key[13], key[14], key[15], UNIQUE_K(key) };
+                                           key[8], key[9], key[10], key[11], key[12], key[13], key[14], key[15], KEY_PARITY(key) };
             UInt64[] tweakI = new UInt64[] { tweak[0], tweak[1], (tweak[0] ^ tweak[1]) };
             UInt64[] cipher = null;
 
@@ -1285,7 +1285,7 @@ namespace SkeinLib
             UInt64[] b = new UInt64[] { input[0], input[1], input[2], input[3], input[4], input[5], input[6], input[7],
                                         input[8], input[9], input[10], input[11], input[12], input[13], input[14], input[15]};
             UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], key[4], key[5], key[6], key[7], key[8], key[9], key[10],
-                                           key[11], key[12], key[13], key[14], key[15], UNIQUE_K(key) };
+                                           key[11], key[12], key[13], key[14], key[15], KEY_PARITY(key) };
             UInt64[] tweakI = new UInt64[] { tweak[0], tweak[1], (tweak[0] ^ tweak[1]) };
 
             INVKEYI1K(keyI, tweakI, 20, b);
@@ -1468,7 +1468,7 @@ namespace SkeinLib
             inWd = (inWd >> inRot) + (inWd << (64 - inRot));
         }
 
-        private static UInt64 UNIQUE_K(params UInt64[] k)
+        private static UInt64 KEY_PARITY(params UInt64[] k)
         {
             // The parity always starts with THREEFISH_PARITY
             UInt64 p = THREEFISH_PARITY;
@@ -1556,7 +1556,7 @@ namespace SkeinLib
 
             // Local vars
             UInt64[] b = new UInt64[] { input[0], input[1], input[2], input[3] };
-            UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], UNIQUE_K(key) };
+            UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], KEY_PARITY(key) };
             UInt64[] tweakI = new UInt64[] { tweak[0], tweak[1], tweak[0] ^ tweak[1] };
             UInt64[] cipher = null;
 
@@ -1741,7 +1741,7 @@ namespace SkeinLib
 
             // Local vars
             UInt64[] b = new UInt64[] { input[0], input[1], input[2], input[3] };
-            UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], UNIQUE_K(key) };
+            UInt64[] keyI = new UInt64[] { key[0], key[1], key[2], key[3], KEY_PARITY(key) };
             UInt64[] tweakI = new UInt64[] { tweak[0], tweak[1], tweak[0] ^ tweak[1] };
 
             INVKEYI256(keyI, tweakI, 18, b);
