@@ -15,10 +15,10 @@ namespace System.Security.Cryptography
 
         #region Properties
 
-        public Int32 HashSizeValue { get { return DEFAULTHASHBITLENGTH; } }
-        public Byte[] Key
+        public override Int32 HashSize { get { return DEFAULTHASHBITLENGTH; } }
+        public override Byte[] Key
         {
-            get { return (Byte[])this._key.Clone(); }
+            get { return (Byte[])this._key?.Clone(); }
             set
             {
                 if (_objectState != 0)

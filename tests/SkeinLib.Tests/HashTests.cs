@@ -45,6 +45,7 @@ namespace SkeinLib.Tests
                 Assert.Equal(Known.Keyed512Abc, Known.Hex(h512.ComputeHash(Known.Abc)));
                 Assert.Equal(Known.Keyed1024Abc, Known.Hex(h1024.ComputeHash(Known.Abc)));
             }
+            Assert.Equal(new[] { 256, 512, 1024 }, new[] { h256.HashSize, h512.HashSize, h1024.HashSize });
         }
 
         [Fact]
@@ -66,6 +67,7 @@ namespace SkeinLib.Tests
         public void HmacKeyIsSetOnlyAfterInitializeAndIsNeededToHash()
         {
             var hmac = new HMACSkein256();
+            Assert.Null(hmac.Key);
             Assert.Throws<CryptographicException>(() => hmac.Key = Known.Key);
             hmac.Initialize();
             Assert.Throws<InvalidOperationException>(() => hmac.ComputeHash(Known.Abc));
@@ -77,6 +79,10 @@ namespace SkeinLib.Tests
             hmac.Initialize();
             hmac.Key = Known.Salt;
             Assert.Equal(new Skein256Ex(256, Known.Salt).ComputeHash(Known.Abc), hmac.ComputeHash(Known.Abc));
+
+            hmac.Initialize();
+            ((KeyedHashAlgorithm)hmac).Key = Known.Key;
+            Assert.Equal(Known.Keyed256Abc, Known.Hex(hmac.ComputeHash(Known.Abc)));
         }
     }
 }
