@@ -199,7 +199,7 @@ namespace SkeinLib
             if (password == null || password.Length < 1) throw new System.ArgumentException("DeriveKeyFromPassword:  password cannot be null or empty", "password");
             if (iterationCount < 10 || iterationCount > 1000) throw new System.ArgumentOutOfRangeException("iterationCount", "DeriveKeyFromPassword:  iterationCount must be between 10 and 20000 for safety and effeciency");
             if (salt == null || salt.Length < 8) throw new System.ArgumentException("DeriveKeyFromPassword:  salt cannot be null and must be at least 64 bits (8 bytes)");
-            if (salt.Length > 32) throw new System.ArgumentOutOfRangeException("DeriveKeyFromPassword:  salt cannot be longer than 256 bits (32 bytes)");
+            if (salt.Length > 32) throw new System.ArgumentOutOfRangeException("salt", "DeriveKeyFromPassword:  salt cannot be longer than 256 bits (32 bytes)");
 
             ulong[] state = SkeinCore.Initialize(WORDWIDTH, (uint)hashBitLength, password, 0, 0, 0);
             byte[] combo = new byte[(password.Length + salt.Length) * iterationCount];

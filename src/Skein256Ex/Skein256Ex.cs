@@ -168,7 +168,7 @@ namespace SkeinLib
             if (salt == null || salt.Length < 8)
                 throw new ArgumentException("DeriveKeyFromPassword:  salt cannot be null and must be at least 64 bits (8 bytes)");
             if (salt.Length > 32)
-                throw new ArgumentOutOfRangeException("DeriveKeyFromPassword:  salt cannot be longer than 256 bits (32 bytes)");
+                throw new ArgumentOutOfRangeException("salt", "DeriveKeyFromPassword:  salt cannot be longer than 256 bits (32 bytes)");
             ulong[] state = SkeinCore.Initialize(WORDWIDTH, (uint)hashBitLength, keyData: password, treeLeaf: 0,
                 treeNode: 0, treeMaxLevels: 0);
             byte[] combined = new byte[(password.Length + salt.Length) * iterationCount];

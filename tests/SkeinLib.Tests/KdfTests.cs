@@ -50,7 +50,9 @@ namespace SkeinLib.Tests
             Assert.Throws<ArgumentException>(() => Skein512Ex.DeriveKeyFromPassword(" ", Known.Salt));
             Assert.Throws<ArgumentOutOfRangeException>(() => Skein512Ex.DeriveKeyFromPassword(Known.Key, Known.Salt, 9));
             Assert.Throws<ArgumentException>(() => Skein512Ex.DeriveKeyFromPassword(Known.Key, Known.Counting(7, 0)));
-            Assert.Throws<ArgumentOutOfRangeException>(() => Skein512Ex.DeriveKeyFromPassword(Known.Key, Known.Counting(33, 0)));
+            Assert.Equal("salt", Assert.Throws<ArgumentOutOfRangeException>(() => Skein256Ex.DeriveKeyFromPassword(Known.Key, Known.Counting(33, 0))).ParamName);
+            Assert.Equal("salt", Assert.Throws<ArgumentOutOfRangeException>(() => Skein512Ex.DeriveKeyFromPassword(Known.Key, Known.Counting(33, 0))).ParamName);
+            Assert.Equal("salt", Assert.Throws<ArgumentOutOfRangeException>(() => Skein1024Ex.DeriveKeyFromPassword(Known.Key, Known.Counting(33, 0))).ParamName);
         }
     }
 }
