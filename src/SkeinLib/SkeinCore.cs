@@ -378,7 +378,7 @@ namespace SkeinLib
 			// Generate the random seed and create the initial key
 
 			byte[] seedBytes = new byte[System.Buffer.ByteLength(rngState)];
-			RandomNumberGenerator random = RandomNumberGenerator.Create();
+			using RandomNumberGenerator random = RandomNumberGenerator.Create();
 			random.GetBytes(seedBytes);
 			ProcessGeneric(ref rngState, SKEIN_TYPE_KEY, seedBytes);
 
